@@ -195,7 +195,7 @@ public class GameManager : MonoBehaviour
 	/// </summary>
     public void ShowIntroDialogBox()
     {
-        base.GetComponent<DialogBoxSystem>().CreateNewDialogBox(player.transform, new Vector3(1, 1, 0), 1.15f, 0.5f, "Let's save the Princess!");
+        base.GetComponent<DialogBoxSystem>().CreateNewDialogBox(player.transform, new Vector3(1, 1, 0), 1.15f, 0.5f, new string[] { "Let's save the Princess!" });
     }
 
     /// <summary>

@@ -71,7 +71,7 @@ public class PlayerInput : MonoBehaviour {
     }
 
     void Update () {
-        if (player.IsInputDisabled() || Time.timeScale == 0 || gm.gameState != GameManager.GameState.Gameplay) {
+        if (player.IsInputDisabled() || Time.timeScale == 0 || gm.gameState != GameManager.GameState.Playing) {
             input = Vector2.zero;
             player.SetDirectionalInput (input);
             return;
