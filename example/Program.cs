@@ -28,7 +28,7 @@ public static class Program {
         string lastState = null;
         float nextStatus = 0;
         for (long frame = 1; !Engine.quit; frame++) {
-            while (keys.TryDequeue(out char c)) {
+            if (keys.TryDequeue(out char c)) {
                 if (c == ' ') Engine.Press(KeyCode.Space);
                 else if (c == 27) Engine.Press(KeyCode.Escape);
                 else if (char.IsLetter(c)) Engine.Press(KeyCode.A + (char.ToLower(c) - 'a'));
