@@ -15,7 +15,7 @@ static class Game {
 
     // setup runs on the cleared PlayerPrefs, before the load.
     public static GameManager Load(Action setup = null, int seed = 1) {
-        foreach (GameObject kept in new[] { AdManager.Instance?.gameObject, googlePlayManager.Instance?.gameObject })
+        foreach (GameObject kept in new[] { AdManager.Instance?.gameObject, googlePlayManager.Instance?.gameObject, gm?.gameObject })
             if (kept) UnityEngine.Object.Destroy(kept);
         Engine.Step();
         PlayerPrefs.DeleteAll();
