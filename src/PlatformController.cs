@@ -207,10 +207,10 @@ public class PlatformController : RaycastController {
         if (v.x != 0) {
             float rayLength = Mathf.Abs(v.x) + skinWidth;
 
-            for (int i = 0; i < verticalRayCount; i++) {
-                Vector2 rayOrigin = (directionX == -1) ? raycastOrigins.bottomLeft : raycastOrigins.topLeft;
-                rayOrigin += Vector2.right * (verticalRaySpacing * i);
-                RaycastHit2D hit = Physics2D.Raycast(rayOrigin, Vector2.up * directionX, rayLength, passengerMask);
+            for (int i = 0; i < horizontalRayCount; i++) {
+                Vector2 rayOrigin = (directionX == -1) ? raycastOrigins.bottomLeft : raycastOrigins.bottomRight;
+                rayOrigin += Vector2.up * (horizontalRaySpacing * i);
+                RaycastHit2D hit = Physics2D.Raycast(rayOrigin, Vector2.right * directionX, rayLength, passengerMask);
 
                 if (hit) {
                     if (!movedPassengers.Contains(hit.transform)) {
