@@ -32,8 +32,7 @@ public class Controller2D : RaycastController {
         UpdateRaycastOrigins();
         collisions.Reset();
 
-        if (moveAmount.x != 0)
-            HorizontalCollisions(ref moveAmount);
+        HorizontalCollisions(ref moveAmount);
         if (moveAmount.y != 0)
             VerticalCollisions(ref moveAmount);
 
