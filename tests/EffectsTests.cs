@@ -70,6 +70,7 @@ public class EffectsTests {
         };
         Step(30);
         Near(10.2f, 13, p[4].transform.position);
+        Near(10.5f, 9, p[2].transform.position);
         Step(60);
         float[] x = { 11.5f, 10.5f, 9.5f, 8.5f };
         for (int i = 0; i < 4; i++) Near(x[i], 5 + 2 * i, p[i].transform.position);
