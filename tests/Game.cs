@@ -24,6 +24,7 @@ static class Game {
         Time.timeScale = 1;
         Input.touchSupported = false;
         Advertisement.result = ShowResult.Finished;
+        Advertisement.ready = true;
         Engine.AddScene("MainScene", MainScene.Build);
         SceneManager.LoadScene("MainScene");
         return gm;
