@@ -37,12 +37,13 @@ public static class Program {
 
             GameManager gm = UnityEngine.Object.FindObjectOfType<GameManager>();
             if (gm && (gm.gameState.ToString() != lastState || Time.time >= nextStatus)) {
+                bool changed = gm.gameState.ToString() != lastState;
                 lastState = gm.gameState.ToString();
                 nextStatus = Mathf.Floor(Time.time) + 1;
                 Player player = UnityEngine.Object.FindObjectOfType<Player>();
                 int lives = gm.livesUIParent.GetComponentsInChildren<Animator>().Count(a => !a.GetBool("Lost"));
                 Console.WriteLine($"[{Time.time,6:F1}s] {gm.gameState,-12} score {gm.scoreText.text,-8} coins {gm.coinsText.text,-4} lives {lives} knight {player.transform.position}");
-                if (gm.gameState == GameManager.GameState.GameOverMenu)
+                if (changed && gm.gameState == GameManager.GameState.GameOverMenu)
                     Console.WriteLine(gm.gameOverUI.GetComponentInChildren<Text>().text);
             }
 
