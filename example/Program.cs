@@ -36,8 +36,8 @@ public static class Program {
             Engine.Step();
 
             GameManager gm = UnityEngine.Object.FindObjectOfType<GameManager>();
-            if (gm && (gm.gameState.ToString() != lastState || Time.time >= nextStatus)) {
-                bool changed = gm.gameState.ToString() != lastState;
+            bool changed = gm && gm.gameState.ToString() != lastState;
+            if (changed || gm && Time.time >= nextStatus) {
                 lastState = gm.gameState.ToString();
                 nextStatus = Mathf.Floor(Time.time) + 1;
                 Player player = UnityEngine.Object.FindObjectOfType<Player>();
