@@ -41,6 +41,7 @@ public class ApplyDamageToPlayer : MonoBehaviour
             // Hidden instead of destroyed at once, so the sound and the child particles can play
             // during the one-second delay.
             sr.enabled = false;
+            GetComponent<Collider2D>().enabled = false;
 
             if (deathParticles != null)
             {

@@ -83,7 +83,7 @@ public class PixelSnap : MonoBehaviour
         {
             var retroPixelsPerUnit = pixelPerfectCamera.assetsPixelsPerUnit;
             var retroCameraUnitsPerPixel = 1 / retroPixelsPerUnit;
-            var scale = pixelsPerUnit / sprite.pixelsPerUnit;
+            var scale = pixelsPerUnit / (sprite != null ? sprite.pixelsPerUnit : retroPixelsPerUnit);
             fixOffset.x = fixOffset.x / scale;
             fixOffset.y = fixOffset.y / scale;
             // Rounds to whole asset pixels. With assetsPixelsPerUnit 16 and no offsets, 0.53

@@ -233,7 +233,7 @@ public class Player : MonoBehaviour, IDamageable<int> {
 
     public void AddDirectionalInput(Vector2 input) {
         if (!disableInput)
-            SetDirectionalInput(directionalInput + input);
+            SetDirectionalInput((invertedInputs ? -directionalInput : directionalInput) + input);
     }
 
     public void OnJumpInputDown() {
@@ -345,7 +345,7 @@ public class Player : MonoBehaviour, IDamageable<int> {
                 a.SetBool("Jumped", false);
         }
         else
-            timeInAir += Time.deltaTime;
+            timeInAir = controller.collisions.below ? 0 : timeInAir + Time.deltaTime;
 
         // Not on ground, but we are now on it
         if (!wasGrounded && controller.collisions.below) {
@@ -370,7 +370,7 @@ public class Player : MonoBehaviour, IDamageable<int> {
 
         isGrounded = controller.collisions.below;
 
-        if(controller.collisions.left || controller.collisions.right && alive) {
+        if((controller.collisions.left || controller.collisions.right) && alive) {
             if (controller.collisions.colliderTag != "stairs") {                
                 if (!(controller.collisions.colliderTag == "destroyable" && isAttacking))
                     KillPlayer();

@@ -177,6 +177,11 @@ public class EffectsTests {
         Assert.True(At.y > 0.6f);
         Step(30);
         Assert.True(player.velocity.x < 0);
+        for (int i = 0; i < 20; i++) {
+            player.AddDirectionalInput(Vector2.up);
+            Step();
+        }
+        Assert.True(player.velocity.x < 0);
         player.electrocute(1);
         Assert.True(player.velocity.y <= 0);
         Step(25);
@@ -235,6 +240,15 @@ public class EffectsTests {
         Near(Mathf.Round(d.x), Mathf.Round(d.y), d);
         Assert.NotEqual(probe.seen, At);
         Assert.True((probe.seen - At).magnitude < 0.05f);
+        var bare = new GameObject(); // no sprite to snap by
+        bare.AddComponent<SpriteRenderer>();
+        bare.AddComponent<PixelSnap>();
+        var bareProbe = bare.AddComponent<RenderProbe>();
+        bare.transform.position = cam + new Vector3(1.03f, 1.03f, 10);
+        Step();
+        cam = Camera.main.transform.position;
+        d = (bareProbe.seen - cam) * 16;
+        Near(Mathf.Round(d.x), Mathf.Round(d.y), d);
         Assert.Equal(1, player.GetComponentInChildren<TrailRenderer>().sortingOrder);
         Assert.Equal(3 + Mathf.Repeat(Time.time * 0.5f, 1), Obj.FindObjectOfType<Scroller>().transform.position.y, 3);
         Assert.Equal(player.speed * 125, dust.GetEmissionRate(), 3);

@@ -26,7 +26,11 @@ public class FlowTests {
         Press(KeyCode.F, 11);
         Assert.False(enemy.GetComponent<SpriteRenderer>().enabled);
         Assert.NotNull(enemy.GetComponentInChildren<ParticleSystem>());
-        Step(60);
+        Step(25);
+        enemy.transform.position = player.transform.position; // the dying enemy, touched again after the dash
+        Step();
+        Assert.True(player.alive);
+        Step(34);
         Assert.True(enemy == null);
 
         Put(prefab, 2, 0);
@@ -68,6 +72,13 @@ public class FlowTests {
         Put(Tower(0), 3);
         Step(16);
         Assert.False(player.alive);
+        var wall = new GameObject { layer = MainScene.Ground };
+        wall.AddComponent<BoxCollider2D>().size = new Vector2(1, 20);
+        wall.transform.position = player.transform.position + Vector3.left * 1.2f;
+        player.addForceToPlayer(new Vector2(-10, 0)); // knocked back into a wall while dead
+        Step(10);
+        Assert.Equal(0, player.lives);
+        Object.Destroy(wall);
         Animator icon = gm.livesUIParent.GetComponentInChildren<Animator>();
         Assert.True(icon.GetBool("Lost"));
         Step(60);

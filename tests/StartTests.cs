@@ -53,6 +53,10 @@ public class StartTests {
         Assert.True(player.isGrounded);
         Assert.Equal(0.5f, player.transform.position.y, 3);
         Assert.Equal(2, player.saveData.jumpCount);
+        player.transform.position += Vector3.up * 3; // off a ledge after a while on the ground
+        Step(3);
+        Press(KeyCode.Space);
+        Assert.Equal(player.jumpVelocity, player.velocity.y);
     }
 
     [Fact]
