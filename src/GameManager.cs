@@ -172,7 +172,8 @@ public class GameManager : MonoBehaviour
 
 		player.lives += lives;
 
-        fxAudioSource.PlayOneShot(powerupAudioClip);
+        if (playSound)
+            fxAudioSource.PlayOneShot(powerupAudioClip);
 	}
 
     private int sscounter = 0;

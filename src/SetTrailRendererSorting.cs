@@ -8,6 +8,6 @@ public class SetTrailRendererSorting : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		TrailRenderer trailR = GetComponent<TrailRenderer>();
-		trailR.sortingOrder = sortingLayerId;
+		trailR.sortingLayerID = sortingLayerId;
 	}
 }

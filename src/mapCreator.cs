@@ -200,7 +200,7 @@ public class mapCreator : MonoBehaviour {
 
         for (int i = 0; i < count; i++) {
             if (UnityEngine.Random.value < this.holeProbability && this.lastHoleX + 8 < this.lastTileX) {
-                int holeWidth = UnityEngine.Random.Range(1, this.holeMaxWidth);
+                int holeWidth = UnityEngine.Random.Range(1, this.holeMaxWidth + 1);
 
                 newGround = Instantiate(this.terrainTile, this.mapParent.transform);
                 newGround.GetComponent<SpriteRenderer>().sprite = this.terrainHoleEnds[0];

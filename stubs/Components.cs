@@ -10,7 +10,7 @@ using System.Linq;
 namespace UnityEngine {
     public class Renderer : Component {
         public bool enabled = true;
-        public int sortingOrder;
+        public int sortingLayerID;
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
     }
 

@@ -249,7 +249,7 @@ public class EffectsTests {
         cam = Camera.main.transform.position;
         d = (bareProbe.seen - cam) * 16;
         Near(Mathf.Round(d.x), Mathf.Round(d.y), d);
-        Assert.Equal(1, player.GetComponentInChildren<TrailRenderer>().sortingOrder);
+        Assert.Equal(1, player.GetComponentInChildren<TrailRenderer>().sortingLayerID);
         Assert.Equal(3 + Mathf.Repeat(Time.time * 0.5f, 1), Obj.FindObjectOfType<Scroller>().transform.position.y, 3);
         Assert.Equal(player.speed * 125, dust.GetEmissionRate(), 3);
         Press(KeyCode.Space, 2);

@@ -237,6 +237,6 @@ public class FlowTests {
         Assert.Equal(177, map.objectPool.Count);
         Assert.True(seen[0] == null);
         string row = string.Concat(map.objectPool.Select(g => g.layer == Hole ? 'W' : "_()"[System.Array.IndexOf(map.terrainHoleEnds, g.GetComponent<SpriteRenderer>().sprite) + 1]));
-        Assert.Matches(@"^[(W)]*_*(\(WW?\)_{8,})*(\(WW?\)_*)?$", row);
+        Assert.Matches(@"^[(W)]*_*(\(W{1,3}\)_{8,})*(\(W{1,3}\)_*)?$", row);
     }
 }
