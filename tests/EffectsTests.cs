@@ -6,7 +6,7 @@ using Xunit;
 using static Game;
 using Obj = UnityEngine.Object;
 
-// J17-J21: moving platforms, dialog bubbles, touch controls, player effects, visual helpers.
+// Moving platforms, dialog bubbles, touch controls, player effects, visual helpers.
 public class EffectsTests {
     static Vector3 At => player.transform.position;
 

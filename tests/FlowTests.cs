@@ -6,7 +6,7 @@ using Xunit;
 using static Game;
 using static MainScene;
 
-// J5-J8, J11-J13 and their rules.
+// Enemies, blocks, death and respawn, game over, level generation, camera, coins, and their rules.
 public class FlowTests {
     static GameObject Put(GameObject prefab, float dx, float y = -0.1f) {
         GameObject g = Object.Instantiate(prefab);

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Game;
 
-// J14 ads, J15 unlocks, J16 stats, J22 sending the app to the background.
+// Ads, unlocks, stats and sending the app to the background.
 public class ServicesTests {
     static string Printed(Action action) {
         TextWriter console = Console.Out;

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using static Game;
 
-// J1-J4, J9, J10: a run starts, runs, jumps, dashes, pauses, and the menus answer Escape.
+// A run starts, runs, jumps, dashes, pauses, and the menus answer Escape.
 public class StartTests {
     [Fact]
     public void RunStartsWithPickedPawnLivesScoreAndAudioPrefs() {
