@@ -77,7 +77,7 @@ public class GameManager : MonoBehaviour
 			sPrefab = pawnList ["Default"];
 		}
 
-		player = ((GameObject)Instantiate(sPrefab)).GetComponent<Player>();
+		player = Instantiate(sPrefab).GetComponent<Player>();
 		player.transform.position = respawnPosition.position;
 
 		score = 0;
@@ -196,7 +196,7 @@ public class GameManager : MonoBehaviour
 	/// </summary>
     public void ShowIntroDialogBox()
     {
-        base.GetComponent<DialogBoxSystem>().CreateNewDialogBox(player.transform, new Vector3(1, 1, 0), 1.15f, 0.5f, new string[] { "Let's save the Princess!" });
+        GetComponent<DialogBoxSystem>().CreateNewDialogBox(player.transform, new Vector3(1, 1, 0), 1.15f, 0.5f, new string[] { "Let's save the Princess!" });
     }
 
     /// <summary>

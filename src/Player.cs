@@ -533,7 +533,7 @@ public class Player : MonoBehaviour, IDamageable<int> {
 		while (!foundRespawnPosition && iterrations < 3) {
 			iterrations++;
 			float sign = (dir.x < 0) ? -1 : 2;//points to the direction so always detects block and not a hole
-			RaycastHit2D holeOrBlocker = Physics2D.CircleCast (otherpos, radius, (Vector2)dir, Mathf.Infinity, holeAndBlockersAtRight);
+			RaycastHit2D holeOrBlocker = Physics2D.CircleCast (otherpos, radius, dir, Mathf.Infinity, holeAndBlockersAtRight);
 			if (holeOrBlocker) {
 				Vector2 checkForHole_raypos = new Vector2 (holeOrBlocker.point.x, 1);
 
