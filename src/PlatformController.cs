@@ -216,7 +216,7 @@ public class PlatformController : RaycastController {
                     if (!movedPassengers.Contains(hit.transform)) {
                         movedPassengers.Add(hit.transform);
                         float pushX = v.x - (hit.distance - skinWidth) * directionX;
-                        float pushY = -0.015f;
+                        float pushY = -skinWidth;
 
                         passengers.Add(new Passenger(hit.transform, new Vector3(pushX, pushY), false, true));
                     }
