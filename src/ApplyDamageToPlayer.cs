@@ -18,18 +18,18 @@ public class ApplyDamageToPlayer : MonoBehaviour
         if (collision.collider.CompareTag("Player"))
         {
             // Expects every Player-tagged collider to carry a Player component.
-            var health = collision.collider.GetComponent<Player>();
-            if (!health.alive || health.invicibility)
+            var player = collision.collider.GetComponent<Player>();
+            if (!player.alive || player.invicibility)
             {
                 // From now on this enemy and that player collider pass through each other.
                 Physics2D.IgnoreCollision(GetComponent<Collider2D>(), collision.collider);
                 return;
             }
 
-            if (!health.IsAttacking())
+            if (!player.IsAttacking())
             {
                 // damage the player
-                health.TakeDamage(1);
+                player.TakeDamage(1);
                 return;
             }
 
@@ -46,7 +46,7 @@ public class ApplyDamageToPlayer : MonoBehaviour
             if (deathParticles != null)
             {
                 var particles = Instantiate(deathParticles, transform);
-                particles.transform.position = transform.position + particleOffset;;
+                particles.transform.position = transform.position + particleOffset;
             }
             Destroy(gameObject, 1f);
         }
