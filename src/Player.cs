@@ -553,17 +553,17 @@ public class Player : MonoBehaviour, IDamageable<int> {
 				} else { // if we hit the hole in the first raycast, move raycast to the right (need to do that because collider of a block is behind the hole)
 					otherpos = holeOrBlocker.point;
 
-					Renderer r3 = holeOrBlocker.collider.transform.GetComponent<Renderer> ();
-					if (r3)
-						otherpos.x += sign * (r3.bounds.size.x * 2 + 6);
+					Renderer hitRenderer = holeOrBlocker.collider.transform.GetComponent<Renderer> ();
+					if (hitRenderer)
+						otherpos.x += sign * (hitRenderer.bounds.size.x * 2 + 6);
 					else {
-						float tmp = 0;
+						float maxWidth = 0;
 						foreach (Transform t in holeOrBlocker.collider.transform) {
 							float wid = t.GetComponent<Renderer> ().bounds.size.x;
-							if (wid > tmp)
-								tmp = wid;
+							if (wid > maxWidth)
+								maxWidth = wid;
 						}
-						otherpos.x += sign * (tmp * 2 + 6);
+						otherpos.x += sign * (maxWidth * 2 + 6);
 						otherpos.y = 1;
 					}
 
