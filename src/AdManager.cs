@@ -32,10 +32,7 @@ public class AdManager : MonoBehaviour {
             DontDestroyOnLoad(gameObject);
             // Time.time counts from app start, so the ad timer reference is reset each launch.
             PlayerPrefs.SetFloat("Adstopwatch", Time.time);
-            string adID = "";
-
-            adID = unityAndroidGameIdFree;
-            Advertisement.Initialize(adID);
+            Advertisement.Initialize(unityAndroidGameIdFree);
         } else if (Instance != this)
             Destroy(gameObject);
 
