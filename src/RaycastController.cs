@@ -6,7 +6,7 @@ using UnityEngine;
 [RequireComponent(typeof(BoxCollider2D))]
 public class RaycastController : MonoBehaviour {
     public struct RaycastOrigins {
-        public Vector2 topLeft, topRight;
+        public Vector2 topLeft;
         public Vector2 bottomLeft, bottomRight;
     }
 
@@ -42,7 +42,6 @@ public class RaycastController : MonoBehaviour {
         raycastOrigins.bottomLeft = new Vector2(bounds.min.x, bounds.min.y);
         raycastOrigins.bottomRight = new Vector2(bounds.max.x, bounds.min.y);
         raycastOrigins.topLeft = new Vector2(bounds.min.x, bounds.max.y);
-        raycastOrigins.topRight = new Vector2(bounds.max.x, bounds.max.y);
     }
 
     /// <summary>
