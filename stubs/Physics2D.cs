@@ -57,8 +57,9 @@ namespace UnityEngine {
             foreach (Collider2D c in Colliders(layerMask)) {
                 Bounds b = c.bounds;
                 Vector2 min = b.min, max = b.max;
-                if ((Closest(b, origin) - origin).magnitude <= radius) {
-                    hits.Add(new RaycastHit2D { collider = c, point = Closest(b, origin), normal = -d });
+                Vector2 nearest = Closest(b, origin);
+                if ((nearest - origin).magnitude <= radius) {
+                    hits.Add(new RaycastHit2D { collider = c, point = nearest, normal = -d });
                     continue;
                 }
                 float t = Mathf.Min(Slab(origin, d, min - new Vector2(radius, 0), max + new Vector2(radius, 0)),
